@@ -33,7 +33,11 @@ namespace uploader
                     mSec.AddAccessRule(new MutexAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), MutexRights.FullControl, AccessControlType.Allow));
                     bool firstTimeCreator;
                     Mutex myMutex = new Mutex(true, "Global\\" + CreateMD5(uploadURL + folderPath), out firstTimeCreator);
-                    myMutex.SetAccessControl(mSec);
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    {
+                        myMutex.SetAccessControl(mSec);
+                    }
+
                     if (firstTimeCreator)
                     {
                         GC.KeepAlive(myMutex);
