@@ -48,7 +48,7 @@ namespace uploader
                         }
 
                         uploadURL = uploadURL + "/";
-                        folderPath = folderPath.Replace("/", "\\");
+                        folderPath = folderPath.Replace('/', Path.DirectorySeparatorChar);
                         timer.Elapsed += timer_Elapsed;
                         timer.Interval = interval * 60 * 1000;
                         timer.Start();
