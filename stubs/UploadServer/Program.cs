@@ -58,12 +58,12 @@ namespace UploadServer
                 body = memory.ToArray();
             }
 
-            string boundary = request.ContentType.Split(';').Select(p => p.Trim()).First(p => p.StartsWith("boundary=")).Substring("boundary=".Length).Trim('"');
+            string boundary = Parameter(request.ContentType, "boundary");
             int headerStart = IndexOf(body, Encoding.ASCII.GetBytes("--" + boundary + "\r\n"), 0) + boundary.Length + 4;
             int dataStart = IndexOf(body, Encoding.ASCII.GetBytes("\r\n\r\n"), headerStart) + 4;
             int dataEnd = IndexOf(body, Encoding.ASCII.GetBytes("\r\n--" + boundary), dataStart);
             string header = Encoding.UTF8.GetString(body, headerStart, dataStart - headerStart);
-            string fileName = header.Split(';').Select(p => p.Trim()).First(p => p.StartsWith("filename=")).Substring("filename=".Length).Split('\r')[0].Trim('"');
+            string fileName = Parameter(header, "filename");
 
             string relative = Uri.UnescapeDataString(request.Url.AbsolutePath.Substring(prefixPath.Length)).TrimStart('/');
             string folder = Path.Combine(storeFolder, relative);
@@ -72,6 +72,11 @@ namespace UploadServer
             {
                 file.Write(body, dataStart, dataEnd - dataStart);
             }
+        }
+
+        private static string Parameter(string header, string name)
+        {
+            return header.Split(';').Select(p => p.Trim()).First(p => p.StartsWith(name + "=")).Substring(name.Length + 1).Split('\r')[0].Trim('"');
         }
 
         private static int IndexOf(byte[] data, byte[] pattern, int start)
